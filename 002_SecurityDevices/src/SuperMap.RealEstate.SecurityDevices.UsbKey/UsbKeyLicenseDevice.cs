@@ -276,6 +276,13 @@ namespace SuperMap.RealEstate.SecurityDevice
                 return false;
             }
 
+            //清空数据区，不留旧的长度
+            if (!this.ResetDevice(500))
+            {
+                Message = "写入数字证书失败。";
+                return false;
+            }
+
             int currentIndex = SuperMap.RealEstate.SecurityDevice.ClientSecurityDeviceObject.StartIndex;
 
             //客户端名称
