@@ -276,45 +276,38 @@ namespace SuperMap.RealEstate.SecurityDevice
                 return false;
             }
 
-            //清空数据区，不留旧的长度
-            if (!this.ResetDevice(500))
-            {
-                Message = "写入数字证书失败。";
-                return false;
-            }
-
             int currentIndex = SuperMap.RealEstate.SecurityDevice.ClientSecurityDeviceObject.StartIndex;
 
             //客户端名称
-            if (!this.WriteInfo(keyInfo.Name, ClientSecurityDeviceObject.StartIndex_Name, ref currentIndex))
+            if (!this.WriteInfo(keyInfo.Name, ClientSecurityDeviceObject.StartIndex_Name, 3, ref currentIndex))
             {
                 Message = "写入数字证书失败。";
                 return false;
             }
 
             //用户
-            if (!this.WriteInfo(keyInfo.User, ClientSecurityDeviceObject.StartIndex_User, ref currentIndex))
+            if (!this.WriteInfo(keyInfo.User, ClientSecurityDeviceObject.StartIndex_User, 2, ref currentIndex))
             {
                 Message = "写入数字证书失败。";
                 return false;
             }
 
             //互验码
-            if (!this.WriteInfo(keyInfo.Key, ClientSecurityDeviceObject.StartIndex_Key, ref currentIndex))
+            if (!this.WriteInfo(keyInfo.Key, ClientSecurityDeviceObject.StartIndex_Key, 4, ref currentIndex))
             {
                 Message = "写入数字证书失败。";
                 return false;
             }
 
             //日期
-            if (!this.WriteInfo(keyInfo.Date, ClientSecurityDeviceObject.StartIndex_Date, ref currentIndex))
+            if (!this.WriteInfo(keyInfo.Date, ClientSecurityDeviceObject.StartIndex_Date, 2, ref currentIndex))
             {
                 Message = "写入数字证书失败。";
                 return false;
             }
 
             //Url
-            if (!this.WriteInfo(keyInfo.Url, ClientSecurityDeviceObject.StartIndex_Url, ref currentIndex))
+            if (!this.WriteInfo(keyInfo.Url, ClientSecurityDeviceObject.StartIndex_Url, 3, ref currentIndex))
             {
                 Message = "写入数字证书失败。";
                 return false;
@@ -330,14 +323,15 @@ namespace SuperMap.RealEstate.SecurityDevice
         /// </summary>
         /// <param name="value">值</param>
         /// <param name="keyStart">属性开始</param>
+        /// <param name="length">属性长度</param>
         /// <param name="valueStart">内容开始</param>
-        private bool WriteInfo(string value, int keyStart, ref int valueStart)
+        private bool WriteInfo(string value, int keyStart, int length, ref int valueStart)
         {
             //获取长度
             int keyLength = SuperMap.RealEstate.SecurityDevice.UsbKey.UsbKey2000.lstrlenA(value);
 
             //将长度写入属性
-            if (!this.WriteDevice(keyLength.ToString(), keyStart, ref keyLength))
+            if (!this.WriteDevice(keyLength.ToString().PadRight(length, ' '), keyStart, ref keyLength))
             {
                 return false;
             }
