@@ -10,6 +10,7 @@
  */
 #include <dirent.h>
 #include <fcntl.h>
+#include <stdint.h>
 #include <stdio.h>
 #include <stdlib.h>
 #include <string.h>
@@ -26,8 +27,6 @@
 #define PATH_LENGTH 255
 
 static int last_error;
-static char keys[MAX_KEYS][PATH_LENGTH];
-static int key_count;
 static unsigned char answer[REPORT_LENGTH];
 
 /* kernel32 */
@@ -58,32 +57,39 @@ int WaitForSingleObject(int handle, unsigned milliseconds) { return flock(handle
 
 int ReleaseSemaphore(int handle, int count, int previous) { return flock(handle, LOCK_UN) == 0; }
 
-/* SetupApi: the keys plugged in are the *.key files, listed when the set is made. */
+/* SetupApi: a device information set, as on Windows a pointer to memory, is the
+ * list of the keys plugged in (the *.key files) when the set is made. */
+
+struct key_set {
+    int count;
+    char keys[MAX_KEYS][PATH_LENGTH];
+};
 
 static int compare_paths(const void *a, const void *b) { return strcmp(a, b); }
 
-int SetupDiGetClassDevsA(void *guid, int enumerator, int parent, int flags)
+intptr_t SetupDiGetClassDevsA(void *guid, const char *enumerator, void *parent, int flags)
 {
     const char *folder = getenv("USBKEY2000_DIR");
     DIR *dir = folder ? opendir(folder) : NULL;
     struct dirent *entry;
+    struct key_set *set;
     if (!dir)
         return -1;
-    key_count = 0;
-    while ((entry = readdir(dir)) && key_count < MAX_KEYS) {
+    set = calloc(1, sizeof *set);
+    while ((entry = readdir(dir)) && set->count < MAX_KEYS) {
         size_t length = strlen(entry->d_name);
         if (length > 4 && strcmp(entry->d_name + length - 4, ".key") == 0)
-            snprintf(keys[key_count++], PATH_LENGTH, "%s/%s", folder, entry->d_name);
+            snprintf(set->keys[set->count++], PATH_LENGTH, "%s/%s", folder, entry->d_name);
     }
     closedir(dir);
-    qsort(keys, key_count, PATH_LENGTH, compare_paths);
-    return 1;
+    qsort(set->keys, set->count, PATH_LENGTH, compare_paths);
+    return (intptr_t)set;
 }
 
 /* The interface data is 32 bytes; the key's index is kept at offset 24. */
-int SetupDiEnumDeviceInterfaces(int set, int info, void *guid, int index, unsigned char *data)
+int SetupDiEnumDeviceInterfaces(struct key_set *set, void *info, void *guid, int index, unsigned char *data)
 {
-    if (index >= key_count) {
+    if (index >= set->count) {
         last_error = ERROR_NO_MORE_ITEMS;
         return 0;
     }
@@ -93,17 +99,21 @@ int SetupDiEnumDeviceInterfaces(int set, int info, void *guid, int index, unsign
 }
 
 /* The detail's DevicePath is 255 bytes at offset 4. */
-int SetupDiGetDeviceInterfaceDetailA(int set, unsigned char *data, unsigned char *detail,
-                                     int size, int *required, int info)
+int SetupDiGetDeviceInterfaceDetailA(struct key_set *set, unsigned char *data, unsigned char *detail,
+                                     int size, int *required, void *info)
 {
     int index;
     memcpy(&index, data + 24, sizeof index);
     memset(detail + 4, 0, PATH_LENGTH);
-    strncpy((char *)detail + 4, keys[index], PATH_LENGTH - 1);
+    strncpy((char *)detail + 4, set->keys[index], PATH_LENGTH - 1);
     return 1;
 }
 
-int SetupDiDestroyDeviceInfoList(int set) { return 1; }
+int SetupDiDestroyDeviceInfoList(struct key_set *set)
+{
+    free(set);
+    return 1;
+}
 
 /* HID */
 
@@ -121,18 +131,23 @@ int HidD_GetAttributes(int device, unsigned char *attributes)
     return 1;
 }
 
-int HidD_GetPreparsedData(int device, int *preparsed)
+/* The preparsed data, as on Windows a pointer to memory, holds the feature report's length. */
+int HidD_GetPreparsedData(int device, short **preparsed)
 {
-    *preparsed = device;
+    *preparsed = malloc(sizeof **preparsed);
+    **preparsed = REPORT_LENGTH;
     return 1;
 }
 
-int HidD_FreePreparsedData(int preparsed) { return 1; }
-
-int HidP_GetCaps(int preparsed, unsigned char *caps)
+int HidD_FreePreparsedData(short *preparsed)
 {
-    short length = REPORT_LENGTH;
-    memcpy(caps + 8, &length, sizeof length);
+    free(preparsed);
+    return 1;
+}
+
+int HidP_GetCaps(short *preparsed, unsigned char *caps)
+{
+    memcpy(caps + 8, preparsed, sizeof *preparsed);
     return 0x00110000;
 }
 

@@ -107,13 +107,13 @@ namespace SuperMap.RealEstate.SecurityDevice.UsbKey.x64
         static extern int HidD_GetHidGuid(ref GUID HidGuid);
 
         [DllImport("HID.dll")]
-        static extern bool HidD_GetPreparsedData(Int32 HidDeviceObject, ref Int32 PreparsedData);
+        static extern bool HidD_GetPreparsedData(Int32 HidDeviceObject, ref IntPtr PreparsedData);
 
         [DllImport("HID.dll")]
-        static extern int HidP_GetCaps(Int32 PreparsedData, ref HIDP_CAPS Capabilities);
+        static extern int HidP_GetCaps(IntPtr PreparsedData, ref HIDP_CAPS Capabilities);
 
         [DllImport("HID.dll")]
-        static extern bool HidD_FreePreparsedData(Int32 PreparsedData);
+        static extern bool HidD_FreePreparsedData(IntPtr PreparsedData);
 
         [DllImport("HID.dll")]
         static extern bool HidD_SetFeature(Int32 HidDeviceObject, Byte[] ReportBuffer, Int32 ReportBufferLength);
@@ -122,16 +122,16 @@ namespace SuperMap.RealEstate.SecurityDevice.UsbKey.x64
         static extern bool HidD_GetFeature(Int32 HidDeviceObject, Byte[] ReportBuffer, Int32 ReportBufferLength);
 
         [DllImport("SetupApi.dll")]
-        static extern int SetupDiGetClassDevsA(ref GUID ClassGuid, Int32 Enumerator, Int32 hwndParent, Int32 Flags);
+        static extern IntPtr SetupDiGetClassDevsA(ref GUID ClassGuid, Int32 Enumerator, Int32 hwndParent, Int32 Flags);
 
         [DllImport("SetupApi.dll")]
-        static extern bool SetupDiDestroyDeviceInfoList(Int32 DeviceInfoSet);
+        static extern bool SetupDiDestroyDeviceInfoList(IntPtr DeviceInfoSet);
 
         [DllImport("SetupApi.dll")]
-        static extern bool SetupDiGetDeviceInterfaceDetailA(Int32 DeviceInfoSet, ref SP_INTERFACE_DEVICE_DATA DeviceInterfaceData, ref SP_DEVICE_INTERFACE_DETAIL_DATA DeviceInterfaceDetailData, Int32 DeviceInterfaceDetailDataSize, ref Int32 RequiredSize, Int32 DeviceInfoData);
+        static extern bool SetupDiGetDeviceInterfaceDetailA(IntPtr DeviceInfoSet, ref SP_INTERFACE_DEVICE_DATA DeviceInterfaceData, ref SP_DEVICE_INTERFACE_DETAIL_DATA DeviceInterfaceDetailData, Int32 DeviceInterfaceDetailDataSize, ref Int32 RequiredSize, Int32 DeviceInfoData);
 
         [DllImport("SetupApi.dll")]
-        static extern bool SetupDiEnumDeviceInterfaces(Int32 DeviceInfoSet, Int32 DeviceInfoData, ref GUID InterfaceClassGuid, Int32 MemberIndex, ref SP_INTERFACE_DEVICE_DATA DeviceInterfaceData);
+        static extern bool SetupDiEnumDeviceInterfaces(IntPtr DeviceInfoSet, Int32 DeviceInfoData, ref GUID InterfaceClassGuid, Int32 MemberIndex, ref SP_INTERFACE_DEVICE_DATA DeviceInterfaceData);
 
         [DllImport("kernel32.dll", EntryPoint = "CreateFileA")]
         static extern int CreateFile(string lpFileName, uint dwDesiredAccess, uint dwShareMode, uint lpSecurityAttributes, uint dwCreationDisposition, uint dwFlagsAndAttributes, uint hTemplateFile);
@@ -335,7 +335,7 @@ namespace SuperMap.RealEstate.SecurityDevice.UsbKey.x64
             }
             else
             {
-                len = StrLen;
+                len = (StrLen + 7) / 8 * 8;
             }
             data = new Byte[len];
             data_outen = new Byte[len];
@@ -410,7 +410,7 @@ namespace SuperMap.RealEstate.SecurityDevice.UsbKey.x64
         Boolean isfindmydevice(Int32 pos, ref Int32 count, ref string OutPath)
         {
 
-            Int32 HidDeviceObject;
+            IntPtr HidDeviceObject;
             SP_INTERFACE_DEVICE_DATA MyDeviceInterfaceData = new SP_INTERFACE_DEVICE_DATA();
             Int32 LastDevice;
             GUID HidGuid = new GUID();
@@ -421,7 +421,7 @@ namespace SuperMap.RealEstate.SecurityDevice.UsbKey.x64
             LastDevice = 0;
             HidD_GetHidGuid(ref HidGuid);
             HidDeviceObject = SetupDiGetClassDevsA(ref HidGuid, 0, 0, DIGCF_PRESENT + DIGCF_DEVICEINTERFACE);
-            if (HidDeviceObject == INVALID_HANDLE_VALUE)
+            if (HidDeviceObject == (IntPtr)INVALID_HANDLE_VALUE)
             {
                 return false;
             }
@@ -467,7 +467,7 @@ namespace SuperMap.RealEstate.SecurityDevice.UsbKey.x64
             Boolean ret, ret2;
             Int32 i;
             Byte[] ary = new Byte[512];
-            Int32 pHidDevice = 0;
+            IntPtr pHidDevice = IntPtr.Zero;
             HIDP_CAPS myHIDP_CAPS = new HIDP_CAPS();
             if (!HidD_GetPreparsedData(hDevice, ref pHidDevice)) return false;
             if (HidP_GetCaps(pHidDevice, ref myHIDP_CAPS) <= 0)
@@ -495,7 +495,7 @@ namespace SuperMap.RealEstate.SecurityDevice.UsbKey.x64
             Boolean ret, ret2;
             Int32 i;
             Byte[] ary = new Byte[512];
-            Int32 pHidDevice = 0;
+            IntPtr pHidDevice = IntPtr.Zero;
 
             HIDP_CAPS myHIDP_CAPS = new HIDP_CAPS();
             if (!HidD_GetPreparsedData(hDevice, ref pHidDevice)) return false;
@@ -1359,9 +1359,9 @@ namespace SuperMap.RealEstate.SecurityDevice.UsbKey.x64
             err = 0;
             Int32 StrLen = lstrlenA(InString) + 1;
             Int32 StrLen1 = StrLen;
-            if (StrLen < 8)
+            if (StrLen % 8 != 0)
             {
-                StrLen = 8;
+                StrLen = (StrLen + 7) / 8 * 8;
             }
             InData = new Byte[StrLen];
             OutData = new Byte[StrLen];
