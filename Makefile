@@ -2,13 +2,13 @@
 STUBS = $(CURDIR)/stubs
 KEYS = $(STUBS)/keys
 STAND_IN = LD_PRELOAD=$(STUBS)/libkernel32.so LD_LIBRARY_PATH=$(STUBS)
-MANAGER = 001_MiddleWare/src/bin/Debug/net48/SuperMap.RealEstate.SecurityDevice.Manager.exe
+MANAGER = src/SuperMap.RealEstate.SecurityDevice.Manager/bin/Debug/net48/SuperMap.RealEstate.SecurityDevice.Manager.exe
 
 test: stubs
 	$(STAND_IN) xvfb-run -a dotnet test tests
 
 run: stubs
-	dotnet build 001_MiddleWare/src
+	dotnet build src/SuperMap.RealEstate.SecurityDevice.Manager
 	mkdir -p $(KEYS)
 	ls $(KEYS)/*.key > /dev/null 2>&1 || touch $(KEYS)/1.key
 	$(STAND_IN) USBKEY2000_DIR=$(KEYS) mono $(MANAGER) $(ARGS)
