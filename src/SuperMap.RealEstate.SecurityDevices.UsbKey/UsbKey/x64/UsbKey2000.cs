@@ -14,10 +14,10 @@ namespace SuperMap.RealEstate.SecurityDevice.UsbKey.x64
         public static extern int lstrlenA(string InString);
 
         [DllImport("kernel32", EntryPoint = "RtlMoveMemory")]
-        public static extern void CopyStringToByte(Byte[] pDest, String pSourceg, int ByteLenr);
+        public static extern void CopyStringToByte(Byte[] pDest, String pSource, int ByteLen);
 
         [DllImport("kernel32", EntryPoint = "RtlMoveMemory")]
-        public static extern void CopyByteToString(StringBuilder pDest, Byte[] pSource, int ByteLenr);
+        public static extern void CopyByteToString(StringBuilder pDest, Byte[] pSource, int ByteLen);
 
 
         #endregion
@@ -410,7 +410,7 @@ namespace SuperMap.RealEstate.SecurityDevice.UsbKey.x64
         Boolean isfindmydevice(Int32 pos, ref Int32 count, ref string OutPath)
         {
 
-            IntPtr HidDeviceObject;
+            IntPtr DeviceInfoSet;
             SP_INTERFACE_DEVICE_DATA MyDeviceInterfaceData = new SP_INTERFACE_DEVICE_DATA();
             Int32 LastDevice;
             GUID HidGuid = new GUID();
@@ -420,20 +420,20 @@ namespace SuperMap.RealEstate.SecurityDevice.UsbKey.x64
             HIDD_ATTRIBUTES MyAttributes = new HIDD_ATTRIBUTES();
             LastDevice = 0;
             HidD_GetHidGuid(ref HidGuid);
-            HidDeviceObject = SetupDiGetClassDevsA(ref HidGuid, 0, 0, DIGCF_PRESENT + DIGCF_DEVICEINTERFACE);
-            if (HidDeviceObject == (IntPtr)INVALID_HANDLE_VALUE)
+            DeviceInfoSet = SetupDiGetClassDevsA(ref HidGuid, 0, 0, DIGCF_PRESENT + DIGCF_DEVICEINTERFACE);
+            if (DeviceInfoSet == (IntPtr)INVALID_HANDLE_VALUE)
             {
                 return false;
             }
             MyDeviceInterfaceData.cbSize = Marshal.SizeOf(MyDeviceInterfaceData);
-            while (SetupDiEnumDeviceInterfaces(HidDeviceObject, 0, ref HidGuid, LastDevice, ref MyDeviceInterfaceData))
+            while (SetupDiEnumDeviceInterfaces(DeviceInfoSet, 0, ref HidGuid, LastDevice, ref MyDeviceInterfaceData))
             {
                 if (GetLastError() == ERROR_NO_MORE_ITEMS) break;
                 DeviceInterfaceDetailData.cbSize = 8;
                 Required = 0;
-                if (!SetupDiGetDeviceInterfaceDetailA(HidDeviceObject, ref MyDeviceInterfaceData, ref DeviceInterfaceDetailData, 300, ref Required, 0))
+                if (!SetupDiGetDeviceInterfaceDetailA(DeviceInfoSet, ref MyDeviceInterfaceData, ref DeviceInterfaceDetailData, 300, ref Required, 0))
                 {
-                    SetupDiDestroyDeviceInfoList(HidDeviceObject);
+                    SetupDiDestroyDeviceInfoList(DeviceInfoSet);
                     return false;
                 }
                 OutPath = ByteConvertString(DeviceInterfaceDetailData.DevicePath);
@@ -446,7 +446,7 @@ namespace SuperMap.RealEstate.SecurityDevice.UsbKey.x64
                         {
                             if (pos == count)
                             {
-                                SetupDiDestroyDeviceInfoList(HidDeviceObject);
+                                SetupDiDestroyDeviceInfoList(DeviceInfoSet);
                                 CloseHandle(hd);
                                 return true;
                             }
@@ -457,7 +457,7 @@ namespace SuperMap.RealEstate.SecurityDevice.UsbKey.x64
                 }
                 LastDevice = LastDevice + 1;
             }
-            SetupDiDestroyDeviceInfoList(HidDeviceObject);
+            SetupDiDestroyDeviceInfoList(DeviceInfoSet);
             return false;
         }
 
@@ -548,7 +548,7 @@ namespace SuperMap.RealEstate.SecurityDevice.UsbKey.x64
             return -92;
         }
 
-        Int32 OpenMydivece(ref Int32 hUsbDevice, String Path)
+        Int32 OpenMyDevice(ref Int32 hUsbDevice, String Path)
         {
             string FilePath;
             Boolean result;
@@ -585,7 +585,7 @@ namespace SuperMap.RealEstate.SecurityDevice.UsbKey.x64
         {
             Byte[] outdatagram = new Byte[25];
             Int32 hUsbDevice = new Int32();
-            if (OpenMydivece(ref hUsbDevice, Path) != 0)
+            if (OpenMyDevice(ref hUsbDevice, Path) != 0)
             {
                 return -92;
             }
@@ -607,7 +607,7 @@ namespace SuperMap.RealEstate.SecurityDevice.UsbKey.x64
 
             Byte[] inDatagram = new Byte[25];
             Int32 hUsbDevice = new Int32();
-            if (OpenMydivece(ref hUsbDevice, Path) != 0)
+            if (OpenMyDevice(ref hUsbDevice, Path) != 0)
             {
                 return -92;
             }
@@ -631,7 +631,7 @@ namespace SuperMap.RealEstate.SecurityDevice.UsbKey.x64
 
             Byte[] inDatagram = new Byte[25];
             Int32 hUsbDevice = new Int32();
-            if (OpenMydivece(ref hUsbDevice, Path) != 0)
+            if (OpenMyDevice(ref hUsbDevice, Path) != 0)
             {
                 return -92;
             }
@@ -655,7 +655,7 @@ namespace SuperMap.RealEstate.SecurityDevice.UsbKey.x64
             Byte[] inDatagram = new Byte[25];
             Byte[] outdatagram = new Byte[25];
             Int32 hUsbDevice = new Int32();
-            if (OpenMydivece(ref hUsbDevice, Path) != 0)
+            if (OpenMyDevice(ref hUsbDevice, Path) != 0)
             {
                 return -92;
             }
@@ -682,7 +682,7 @@ namespace SuperMap.RealEstate.SecurityDevice.UsbKey.x64
             Byte[] inDatagram = new Byte[25];
             Byte[] outdatagram = new Byte[25];
             Int32 hUsbDevice = new Int32();
-            if (OpenMydivece(ref hUsbDevice, Path) != 0)
+            if (OpenMyDevice(ref hUsbDevice, Path) != 0)
             {
                 return -92;
             }
@@ -733,7 +733,7 @@ namespace SuperMap.RealEstate.SecurityDevice.UsbKey.x64
             adr1 = adr1 * 2;
             adr2 = address & 0xff;
             Int32 hUsbDevice = new Int32();
-            if (OpenMydivece(ref hUsbDevice, Path) != 0)
+            if (OpenMyDevice(ref hUsbDevice, Path) != 0)
             {
                 return -92;
             }
@@ -786,7 +786,7 @@ namespace SuperMap.RealEstate.SecurityDevice.UsbKey.x64
             adr1 = adr1 * 2;
             adr2 = address & 0xff;
             Int32 hUsbDevice = new Int32();
-            if (OpenMydivece(ref hUsbDevice, Path) != 0)
+            if (OpenMyDevice(ref hUsbDevice, Path) != 0)
             {
                 return -92;
             }
@@ -826,7 +826,7 @@ namespace SuperMap.RealEstate.SecurityDevice.UsbKey.x64
             Byte[] inbuf = new Byte[25];
             Byte[] out_buf = new Byte[25];
             Int32 hUsbDevice = new Int32();
-            if (OpenMydivece(ref hUsbDevice, Path) != 0)
+            if (OpenMyDevice(ref hUsbDevice, Path) != 0)
             {
                 return -92;
             }
@@ -864,7 +864,7 @@ namespace SuperMap.RealEstate.SecurityDevice.UsbKey.x64
             Byte[] inbuf = new Byte[25];
             Byte[] outbuf = new Byte[25];
             Int32 hUsbDevice = new Int32();
-            if (OpenMydivece(ref hUsbDevice, Path) != 0)
+            if (OpenMyDevice(ref hUsbDevice, Path) != 0)
             {
                 return -92;
             }
