@@ -671,7 +671,7 @@ namespace SuperMap.RealEstate.SecurityDevice.UsbKey.x64
                 return -93;
             }
             CloseHandle(hUsbDevice);
-            Version = (Int16)(outdatagram[0]);
+            Version = outdatagram[0];
             return 0;
         }
 
